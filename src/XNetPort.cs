@@ -93,6 +93,7 @@ namespace XNetAPI
                 tcpClient.Connect("127.0.0.1", 2323);//连接本地主机
 
                 sema = new Semaphore(1, 1);
+                StartAliveThread();
 
                 return 0;
             }
