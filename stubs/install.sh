@@ -10,10 +10,8 @@ gcc -shared -fPIC -O2 -o /usr/local/lib/libkernel32.so "$here/kernel32.c"
 gcc -shared -fPIC -O2 -o /usr/local/lib/libshell32.so "$here/shell32.c"
 ldconfig
 
+dotnet build "$here/X_Net_Windows/X_Net_Windows.csproj" -c Release -nologo -v q
 server="$here/X_Net_Windows/bin/Release/net10.0"
-if [ -f "$here/X_Net_Windows/X_Net_Windows.csproj" ]; then
-  dotnet build "$here/X_Net_Windows/X_Net_Windows.csproj" -c Release -nologo -v q
-fi
 
 data=/usr/share/XINJE/XNET
 mkdir -p "$data"
