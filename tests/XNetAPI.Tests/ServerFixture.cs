@@ -19,7 +19,7 @@ namespace XNetAPI.Tests
         {
             CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.InvariantCulture;
             new Serve().XnetServerStart();
-            Assert.True(WaitFor(() => Accepts(2323)), "the server did not start");
+            Assert.True(WaitFor(() => Accepts(2323) && Accepts(2322)), "the server did not start");
         }
 
         public void Dispose()
