@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace XNetAPI.Tests
@@ -43,10 +45,25 @@ namespace XNetAPI.Tests
             port.SetComPort("COM2");
             port.FindDevice(2, 3, 0, 0);
 
+            port.ReleaseComPort();
             port.ReleaseComPort(1);
-            port.ReleaseComPort("com2");
-            Assert.Equal("Error code:1", Assert.Throws<Exception>(() => port.ReleaseComPort()).Message);
+            Assert.Equal("Error code:1", Assert.Throws<Exception>(() => port.ReleaseComPort("com2")).Message);
             Assert.Equal("COMx error", Assert.Throws<Exception>(() => port.SetComPort("LPT1")).Message);
+        }
+
+        [Fact]
+        public void MessagesFollowTheUiLanguage()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("zh-CN");
+            try
+            {
+                Assert.Equal("不支持的端口", Assert.Throws<Exception>(() => port.SetComPort("LPT1")).Message);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
         }
 
         [Fact]
