@@ -33,7 +33,7 @@ class DeviceMemory
 class XNetSession(Stream stream)
 {
     /// <summary>One device of each XNetDevice kind.</summary>
-    public static readonly Device[] Devices =
+    static readonly Device[] Devices =
     [
         new(3, 1, 1, 1, 1, "10000300100010001"),    // XD PLC
         new(4, 2, 1, 1, 2, "10000400200010002"),    // XE PLC
