@@ -100,7 +100,7 @@ namespace XNetAPI
         }
         public void XnetServerClose() //強行關掉服务器
         {
-            Process[] p = Process.GetProcesses();
+            Process[] p = Process.GetProcessesByName("X_Net_Windows");
             foreach (Process t in p)
             {
                 // Processes are matched by image name without ".exe", so any process with this
@@ -113,7 +113,7 @@ namespace XNetAPI
         }
         public bool IfServerIsRunning()
         {
-            Process[] p = Process.GetProcesses();   //判断Xnet服务器是否已经启动（后台运行）
+            Process[] p = Process.GetProcessesByName("X_Net_Windows");   //判断Xnet服务器是否已经启动（后台运行）
             foreach (Process t in p)
             {
                 if (t.ProcessName == "X_Net_Windows")

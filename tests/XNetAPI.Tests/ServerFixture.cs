@@ -28,23 +28,14 @@ namespace XNetAPI.Tests
         }
 
         /// <summary>
-        /// Stops the server and waits until it is gone. Serve reads the name of every process, and
-        /// that read throws for a process that exits meanwhile, as a server just killed may: then
-        /// it asks again.
+        /// Stops the server and waits until it is gone: a killed process can be listed for a moment.
         /// </summary>
         public static bool Stopped(Serve serve)
         {
             return WaitFor(() =>
             {
-                try
-                {
-                    serve.XnetServerClose();
-                    return !serve.IfServerIsRunning();
-                }
-                catch (InvalidOperationException)
-                {
-                    return false;
-                }
+                serve.XnetServerClose();
+                return !serve.IfServerIsRunning();
             });
         }
 
