@@ -194,7 +194,7 @@ namespace XNetAPI
             while (recv_length < 2)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -212,7 +212,7 @@ namespace XNetAPI
             while (recv_length < DataLength)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(Response, 2, DataLength - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -280,7 +280,7 @@ namespace XNetAPI
             while (recv_length < 2)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(rxBuf, 2 - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(rxBuf, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -296,7 +296,7 @@ namespace XNetAPI
             while (recv_length < DataLength)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(rxBuf, 2, DataLength - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(rxBuf, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -370,7 +370,7 @@ namespace XNetAPI
             while (recv_length < 2)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(rxBuf, 2 - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(rxBuf, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -386,7 +386,7 @@ namespace XNetAPI
             while (recv_length < DataLength)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(rxBuf, 2, DataLength - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(rxBuf, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -475,7 +475,7 @@ namespace XNetAPI
             while (recv_length < 2)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(rxBuf, 2 - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(rxBuf, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -491,7 +491,7 @@ namespace XNetAPI
             while (recv_length < DataLength)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(rxBuf, 2, DataLength - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(rxBuf, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -579,7 +579,7 @@ namespace XNetAPI
             while (recv_length < 2)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(rxBuf, 2 - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(rxBuf, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -595,7 +595,7 @@ namespace XNetAPI
             while (recv_length < DataLength)
             {
                 int tmp_recv = 0;
-                tmp_recv = tcpClient.Client.Receive(rxBuf, 2, DataLength - recv_length, SocketFlags.None);
+                tmp_recv = tcpClient.Client.Receive(rxBuf, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
                     throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -798,7 +798,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -814,7 +814,7 @@ namespace XNetAPI
                 while (recv_length < DataLength)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2, DataLength - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -910,7 +910,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -926,7 +926,7 @@ namespace XNetAPI
                 while (recv_length < DataLength)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2, DataLength - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -1020,7 +1020,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -1161,7 +1161,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -1177,7 +1177,7 @@ namespace XNetAPI
                 while (recv_length < DataLength)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2, DataLength - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -1292,7 +1292,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
@@ -1404,7 +1404,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
@@ -1541,7 +1541,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
@@ -1660,7 +1660,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
@@ -1796,7 +1796,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
@@ -1937,7 +1937,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
@@ -2068,7 +2068,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
@@ -2195,7 +2195,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
@@ -2337,7 +2337,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
@@ -2537,7 +2537,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
@@ -2651,7 +2651,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
@@ -2791,7 +2791,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
@@ -2948,7 +2948,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
@@ -3113,7 +3113,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
@@ -3248,7 +3248,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
@@ -3391,7 +3391,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
@@ -3553,7 +3553,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     int tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
@@ -3713,7 +3713,7 @@ namespace XNetAPI
                 while (recv_length < 2)
                 {
                     tmp_recv = 0;
-                    tmp_recv = tcpClient.Client.Receive(Response, 2 - recv_length, SocketFlags.None);
+                    tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
                         throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));

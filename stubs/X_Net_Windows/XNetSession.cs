@@ -60,7 +60,15 @@ class XNetSession(Stream stream)
             stream.ReadExactly(f, 2, f.Length - 2);
             byte[] reply;
             lock (Memories) reply = Handle(f);
-            stream.Write([(byte)(reply.Length >> 8), (byte)reply.Length, .. reply]);
+            byte[] frame = [(byte)(reply.Length >> 8), (byte)reply.Length, .. reply];
+            // A scan's reply comes as the devices answer: the status first, their IDs a moment later.
+            int part = f[2] == 0x09 ? 3 : frame.Length;
+            stream.Write(frame, 0, part);
+            if (part < frame.Length)
+            {
+                Thread.Sleep(100);
+                stream.Write(frame, part, frame.Length - part);
+            }
         }
     }
 
