@@ -321,7 +321,7 @@ namespace XNetAPI
         public void SetComPort(string _comPort)
         {
             byte port;
-            if (_comPort.Substring(0, 3).ToLower() == "com")
+            if (_comPort.ToLower().StartsWith("com", StringComparison.Ordinal))
             {
                 try
                 {
@@ -418,7 +418,7 @@ namespace XNetAPI
         public void ReleaseComPort(string _comPort)
         {
             byte port;
-            if (_comPort.Substring(0, 3).ToLower() == "com")
+            if (_comPort.ToLower().StartsWith("com", StringComparison.Ordinal))
             {
                 try
                 {
@@ -637,7 +637,7 @@ namespace XNetAPI
         public void FindDevice(string _commuPort, string _id)
         {
             byte port;
-            if (_commuPort.Substring(0, 3).ToLower() == "com")
+            if (_commuPort.ToLower().StartsWith("com", StringComparison.Ordinal))
             {
                 port = Convert.ToByte(_commuPort.ToLower().Split('m')[1]);
             }
@@ -680,7 +680,7 @@ namespace XNetAPI
             byte app_model=0;
            
             //求端口
-            if (_commuPort.Substring(0, 3).ToLower() == "com")
+            if (_commuPort.ToLower().StartsWith("com", StringComparison.Ordinal))
             {
                 port = Convert.ToByte(_commuPort.ToLower().Split('m')[1]);
             }

@@ -49,6 +49,8 @@ namespace XNetAPI.Tests
             port.ReleaseComPort(1);
             Assert.Equal("Error code:1", Assert.Throws<Exception>(() => port.ReleaseComPort("com2")).Message);
             Assert.Equal("COMx error", Assert.Throws<Exception>(() => port.SetComPort("LPT1")).Message);
+            Assert.Equal("COMx error", Assert.Throws<Exception>(() => port.SetComPort("网口")).Message);
+            Assert.Equal("COMx error", Assert.Throws<Exception>(() => port.ReleaseComPort("网口")).Message);
         }
 
         [Fact]
@@ -85,6 +87,12 @@ namespace XNetAPI.Tests
 
             port.FindDevice("COM1", XNetDevice.TouchWin);
             Assert.Equal(5, port.DeviceInfo.type);
+
+            port.SetComPort(0x81);
+            port.FindDevice("网口", XdId);
+            Assert.Equal(0x81, port.DeviceInfo.commNo);
+            port.FindDevice("网口", XNetDevice.PLC_XE);
+            Assert.Equal(new St_deviceInfo { type = 4, serial = 2, model = 1, net = 1, station = 2, commNo = 1 }, port.DeviceInfo);
         }
 
         [Fact]
