@@ -4189,6 +4189,7 @@ namespace XNetAPI
                         string _supportStr = Support[3];
                         string[] _supportWord = _supportStr.Split(new char[] { ',', '=', ';', ':', '(' ,')'}, StringSplitOptions.RemoveEmptyEntries);
 
+                        _startCom = 0;
                         for (int i = 0; i < _supportWord.Length; i++)
                         {
                             if (_supportWord[i].Equals(_softDevName))
@@ -4197,8 +4198,6 @@ namespace XNetAPI
                                 break;
                             }
                         }
-
-                        _startCom = 0;
                     }
                     else
                     {
