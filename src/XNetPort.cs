@@ -1470,7 +1470,7 @@ namespace XNetAPI
 
             //用于接收响应
             byte[] Response = new byte[2];
-            byte[] tmpBuf = new byte[9000];
+            byte[] tmpBuf = new byte[65535];
 
 
             if (regnum > PacketMaxLength)
@@ -1720,7 +1720,7 @@ namespace XNetAPI
             int regnum = _regs.Length;
 
             int FullPacketLen, DataLength;
-            byte[] XNetFrame = new byte[1500];
+            byte[] XNetFrame = new byte[65536];
             //用于接收响应
             byte[] Response = new byte[2];
             byte[] tmpBuf = new byte[9000];
