@@ -88,8 +88,9 @@ namespace XNetAPI
                 Array.Clear(tmpByte, 0, 65535); //记得每次使用完tmpByte清理掉缓存
                 num = GetPrivateProfileString(iniSection, iniSection_name, null, tmpByte, tmpByte.GetUpperBound(0), iniFilePath);
                 server_name = System.Text.Encoding.GetEncoding("GB2312").GetString(tmpByte);
-                // The name gets no trailing-zero pass, so it relies on the cut at num alone.
-                server_name = server_name.Substring(0, num);
+                // num counts bytes, so a name with two-byte characters keeps zeros past the cut;
+                // they are trimmed.
+                server_name = server_name.Substring(0, num).TrimEnd('\0');
 
                 server_absolute_path = server_absolute_path + "\\" + server_name;
                 ProcessStartInfo t = new ProcessStartInfo(server_absolute_path);
