@@ -197,7 +197,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -215,7 +215,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -227,20 +227,20 @@ namespace XNetAPI
             {
                 switch (Response[2])
                 {
-                    case 1: throw (new Exception(Language_1.GetString("设备未响应。", "Device no answer.")));
+                    case 1: throw (new Exception(Language.GetString("设备未响应。", "Device no answer.")));
 
-                    case 0x10: throw (new Exception(Language_1.GetString("发起方未登录。", "PC logon failed.")));
-                    case 0x11: throw (new Exception(Language_1.GetString("接收方未登录。", "device not logon.")));
-                    case 0x12: throw (new Exception(Language_1.GetString("安全模式不匹配。", "Different safemode.")));
+                    case 0x10: throw (new Exception(Language.GetString("发起方未登录。", "PC logon failed.")));
+                    case 0x11: throw (new Exception(Language.GetString("接收方未登录。", "device not logon.")));
+                    case 0x12: throw (new Exception(Language.GetString("安全模式不匹配。", "Different safemode.")));
 
-                    case 0x13: throw (new Exception(Language_1.GetString("密码错误。", "Password error.")));
+                    case 0x13: throw (new Exception(Language.GetString("密码错误。", "Password error.")));
 
-                    case 0x20: throw (new Exception(Language_1.GetString("未注册的发起方。", "PC not register.")));
-                    case 0x21: throw (new Exception(Language_1.GetString("发起方口令错误。", "PC cmd error.")));
-                    case 0x22: throw (new Exception(Language_1.GetString("不被允许的接收方。", "ABox no answer.")));
-                    case 0x23: throw (new Exception(Language_1.GetString("未注册的接收方。", "Device not register.")));
-                    case 0x24: throw (new Exception(Language_1.GetString("接收方口令错误。", "Device cmd error")));
-                    case 0xFF: throw (new Exception(Language_1.GetString("登录失败，请检查服务器域名、电脑网络状况、及协议栈配置的本地连接是否正确。", "Logon error.")));
+                    case 0x20: throw (new Exception(Language.GetString("未注册的发起方。", "PC not register.")));
+                    case 0x21: throw (new Exception(Language.GetString("发起方口令错误。", "PC cmd error.")));
+                    case 0x22: throw (new Exception(Language.GetString("不被允许的接收方。", "ABox no answer.")));
+                    case 0x23: throw (new Exception(Language.GetString("未注册的接收方。", "Device not register.")));
+                    case 0x24: throw (new Exception(Language.GetString("接收方口令错误。", "Device cmd error")));
+                    case 0xFF: throw (new Exception(Language.GetString("登录失败，请检查服务器域名、电脑网络状况、及协议栈配置的本地连接是否正确。", "Logon error.")));
                     default: throw (new Exception("Error code:" + Response[2]));
                 }
             }
@@ -283,7 +283,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(rxBuf, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -299,7 +299,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(rxBuf, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -329,12 +329,12 @@ namespace XNetAPI
                 }
                 catch
                 {
-                    throw (new Exception(Language_1.GetString("不支持的端口", "COMx error")));
+                    throw (new Exception(Language.GetString("不支持的端口", "COMx error")));
                 }
             }
             else
             {
-                throw (new Exception(Language_1.GetString("不支持的端口", "COMx error")));
+                throw (new Exception(Language.GetString("不支持的端口", "COMx error")));
             }
 
             SetComPort(port);
@@ -373,7 +373,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(rxBuf, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -389,7 +389,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(rxBuf, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -426,12 +426,12 @@ namespace XNetAPI
                 }
                 catch
                 {
-                    throw (new Exception(Language_1.GetString("不支持的端口", "COMx error")));
+                    throw (new Exception(Language.GetString("不支持的端口", "COMx error")));
                 }
             }
             else
             {
-                throw (new Exception(Language_1.GetString("不支持的端口", "COMx error")));
+                throw (new Exception(Language.GetString("不支持的端口", "COMx error")));
             }
 
             ReleaseComPort(port);
@@ -478,7 +478,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(rxBuf, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -494,7 +494,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(rxBuf, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -582,7 +582,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(rxBuf, recv_length, 2 - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -598,7 +598,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(rxBuf, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                    throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                 }
                 else
                 {
@@ -801,7 +801,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -817,7 +817,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -913,7 +913,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -929,7 +929,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -1023,7 +1023,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -1041,7 +1041,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, 2+recv_length, DataLength - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -1164,7 +1164,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -1180,7 +1180,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -1295,7 +1295,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -1311,7 +1311,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, 2 + recv_length, DataLength - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("远程主机积极拒绝。", "Connection disconnected.")));
+                        throw (new Exception(Language.GetString("远程主机积极拒绝。", "Connection disconnected.")));
                     }
                     else
                     {
@@ -1358,7 +1358,7 @@ namespace XNetAPI
 
             if (regnum > PacketMaxLength)
             {
-                throw (new Exception(Language_1.GetString("每次读取寄存器个数不能超过20000个。", "You can read no more than 20000 regs once.")));
+                throw (new Exception(Language.GetString("每次读取寄存器个数不能超过20000个。", "You can read no more than 20000 regs once.")));
             }
 
             // Only the first 14 bytes are sent. The extra capacity is unused.
@@ -1407,7 +1407,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1427,7 +1427,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1450,7 +1450,7 @@ namespace XNetAPI
             }
             else
             {
-                throw (new Exception(Language_1.GetString("读取寄存器失败，错误码" + tmpBuf[0], "Read regs error,Error code:" + tmpBuf[0])));
+                throw (new Exception(Language.GetString("读取寄存器失败，错误码" + tmpBuf[0], "Read regs error,Error code:" + tmpBuf[0])));
             }
 
         }
@@ -1475,7 +1475,7 @@ namespace XNetAPI
 
             if (regnum > PacketMaxLength)
             {
-                throw (new Exception(Language_1.GetString("每次读取寄存器个数不能超过20000个。", "You can read no more than 20000 regs once.")));
+                throw (new Exception(Language.GetString("每次读取寄存器个数不能超过20000个。", "You can read no more than 20000 regs once.")));
             }
 
             byte[] XNetFrame = new byte[24];
@@ -1544,7 +1544,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1562,7 +1562,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1586,7 +1586,7 @@ namespace XNetAPI
             }
             else
             {
-                throw (new Exception(Language_1.GetString("读取寄存器失败，错误码" + tmpBuf[0], "Read regs error,Error code:" + tmpBuf[0])));
+                throw (new Exception(Language.GetString("读取寄存器失败，错误码" + tmpBuf[0], "Read regs error,Error code:" + tmpBuf[0])));
             }
 
         }
@@ -1611,7 +1611,7 @@ namespace XNetAPI
 
             if (regnum > PacketMaxLength)
             {
-                throw (new Exception(Language_1.GetString("每次读取寄存器个数不能超过20000个。", "You can read no more than 20000 regs once.")));
+                throw (new Exception(Language.GetString("每次读取寄存器个数不能超过20000个。", "You can read no more than 20000 regs once.")));
             }
             //计算buf长度
             FullPacketLen = regnum * 2 + 14;
@@ -1663,7 +1663,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1681,7 +1681,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1728,7 +1728,7 @@ namespace XNetAPI
 
             if (regnum > PacketMaxLength)
             {
-                throw (new Exception(Language_1.GetString("每次读取寄存器个数不能超过20000个。", "You can read no more than 20000 regs once.")));
+                throw (new Exception(Language.GetString("每次读取寄存器个数不能超过20000个。", "You can read no more than 20000 regs once.")));
             }
             //计算buf长度
             FullPacketLen = regnum * 2 + 24;
@@ -1799,7 +1799,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1817,7 +1817,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1893,7 +1893,7 @@ namespace XNetAPI
 
             if (coilnum > 500)
             {
-                throw (new Exception(Language_1.GetString("每次读取线圈个数不能超过500个。", "You can read no more than 500 coils once.")));
+                throw (new Exception(Language.GetString("每次读取线圈个数不能超过500个。", "You can read no more than 500 coils once.")));
             }
 
             byte[] XNetFrame = new byte[24];
@@ -1940,7 +1940,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1958,7 +1958,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -1984,7 +1984,7 @@ namespace XNetAPI
             }
             else
             {
-                throw (new Exception(Language_1.GetString("读取线圈失败，错误码" + tmpBuf[0], "Read coils error,Error code:" + tmpBuf[0])));
+                throw (new Exception(Language.GetString("读取线圈失败，错误码" + tmpBuf[0], "Read coils error,Error code:" + tmpBuf[0])));
             }
 
         }
@@ -2002,7 +2002,7 @@ namespace XNetAPI
 
             if (coilnum > 500)
             {
-                throw (new Exception(Language_1.GetString("每次读取线圈个数不能超过500个。", "You can read no more than 500 coils once.")));
+                throw (new Exception(Language.GetString("每次读取线圈个数不能超过500个。", "You can read no more than 500 coils once.")));
             }
 
             byte[] XNetFrame = new byte[24];
@@ -2071,7 +2071,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2089,7 +2089,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取线圈失败,tcpClient recv到0个字节", "Read coils error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2113,7 +2113,7 @@ namespace XNetAPI
             }
             else
             {
-                throw (new Exception(Language_1.GetString("读取线圈失败，错误码" + tmpBuf[0], "Read coils error,Error code:" + tmpBuf[0])));
+                throw (new Exception(Language.GetString("读取线圈失败，错误码" + tmpBuf[0], "Read coils error,Error code:" + tmpBuf[0])));
             }
 		}
 
@@ -2135,7 +2135,7 @@ namespace XNetAPI
      
             if (coilnum > 500)
             {
-                throw (new Exception(Language_1.GetString("每次读取寄存器个数不能超过500个。", "You can read no more than 500 regs once.")));
+                throw (new Exception(Language.GetString("每次读取寄存器个数不能超过500个。", "You can read no more than 500 regs once.")));
             }
 
             //计算buf长度
@@ -2198,7 +2198,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2216,7 +2216,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2260,7 +2260,7 @@ namespace XNetAPI
      
             if (coilnum > 500)
             {
-                throw (new Exception(Language_1.GetString("每次读取寄存器个数不能超过500个。", "You can read no more than 500 regs once.")));
+                throw (new Exception(Language.GetString("每次读取寄存器个数不能超过500个。", "You can read no more than 500 regs once.")));
             }
 
             //计算buf长度
@@ -2340,7 +2340,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("写寄存器失败,tcpClient recv到0个字节", "Write regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2358,7 +2358,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节", "Read regs error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2473,7 +2473,7 @@ namespace XNetAPI
         {
             if (_soPublicInfo.Length != 32)
             {
-                throw (new Exception(Language_1.GetString("流对象信息公共部分长度异常，必须为32字节。", "SO public info Length error(!=32byte).")));
+                throw (new Exception(Language.GetString("流对象信息公共部分长度异常，必须为32字节。", "SO public info Length error(!=32byte).")));
             }
             int FullPacketLen = 3 + 1 + 4 + 4 + 4 + 4 + 4 + 32 + _soPrivateInfo.Length;//包长度
             byte[] XNetFrame = new byte[FullPacketLen];
@@ -2540,7 +2540,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2558,7 +2558,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2578,10 +2578,10 @@ namespace XNetAPI
             switch (tmpBuf[0])
             {
                 case 0: break;
-                case 3: throw (new Exception(Language_1.GetString("正在写流对象。 errcode：3", "Writing. errcode：3")));
-                case 4: throw (new Exception(Language_1.GetString("正在读该流对象。 errcode：4", "Reading. errcode：4")));
-                case 5: throw (new Exception(Language_1.GetString("流对象太大,内存不够.", "SO object out of value")));
-                default: throw (new Exception(Language_1.GetString("申请写失败:", "Apply write error:") + tmpBuf[0]));
+                case 3: throw (new Exception(Language.GetString("正在写流对象。 errcode：3", "Writing. errcode：3")));
+                case 4: throw (new Exception(Language.GetString("正在读该流对象。 errcode：4", "Reading. errcode：4")));
+                case 5: throw (new Exception(Language.GetString("流对象太大,内存不够.", "SO object out of value")));
+                default: throw (new Exception(Language.GetString("申请写失败:", "Apply write error:") + tmpBuf[0]));
             }
 
         }
@@ -2595,7 +2595,7 @@ namespace XNetAPI
             byte[] tmpFileName = System.Text.Encoding.Default.GetBytes(_fileName);
             if (tmpFileName.Length >= 256)
             {
-                throw (new Exception(Language_1.GetString("流对象文件名长度异常，必须小于256字节。", "SO file name length error(>=256byte).")));
+                throw (new Exception(Language.GetString("流对象文件名长度异常，必须小于256字节。", "SO file name length error(>=256byte).")));
             }
 
             int FullPacketLen = tmpFileName.Length + 17;
@@ -2654,7 +2654,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2672,7 +2672,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2693,8 +2693,8 @@ namespace XNetAPI
             switch (tmpBuf[0])
             {
                 case 0: break;
-                case 3: throw (new Exception(Language_1.GetString("设备无法打开文件。 errcode：3", "Device can't open the file. errcode：3")));
-                default: throw (new Exception(Language_1.GetString("失败:", "error:") + tmpBuf[0]));
+                case 3: throw (new Exception(Language.GetString("设备无法打开文件。 errcode：3", "Device can't open the file. errcode：3")));
+                default: throw (new Exception(Language.GetString("失败:", "error:") + tmpBuf[0]));
             }
 
         }
@@ -2733,7 +2733,7 @@ namespace XNetAPI
 
             if (_length > 20000)
             {
-                throw (new Exception(Language_1.GetString("分包过大，不得大于20k。", "Too large packet.(>20k)")));
+                throw (new Exception(Language.GetString("分包过大，不得大于20k。", "Too large packet.(>20k)")));
             }
 
 
@@ -2794,7 +2794,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2812,7 +2812,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2833,7 +2833,7 @@ namespace XNetAPI
             switch (tmpBuf[0])
             {
                 case 0: return;
-                default: throw (new Exception(Language_1.GetString("写失败:", "Apply write error:") + tmpBuf[0]));
+                default: throw (new Exception(Language.GetString("写失败:", "Apply write error:") + tmpBuf[0]));
             }
 
         }
@@ -2865,7 +2865,7 @@ namespace XNetAPI
         {
             if (_soPublicInfo.Length != 32)
             {
-                throw (new Exception(Language_1.GetString("流对象信息公共部分长度异常，必须为32字节。", "SO public info Length error(!=32byte).")));
+                throw (new Exception(Language.GetString("流对象信息公共部分长度异常，必须为32字节。", "SO public info Length error(!=32byte).")));
             }
             int FullPacketLen = 3 + 1 + 4 + 4 + 4 + 4 + 4 + 32 + 10 + _soPrivateInfo.Length;//包长度
             byte[] XNetFrame = new byte[FullPacketLen];
@@ -2951,7 +2951,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2969,7 +2969,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -2991,10 +2991,10 @@ namespace XNetAPI
             switch (tmpBuf[0])
             {
                 case 0: break;
-                case 3: throw (new Exception(Language_1.GetString("正在写流对象。 errcode：3", "Writing. errcode：3")));
-                case 4: throw (new Exception(Language_1.GetString("正在读该流对象。 errcode：4", "Reading. errcode：4")));
-                case 5: throw (new Exception(Language_1.GetString("流对象太大,内存不够.", "SO object out of value")));
-                default: throw (new Exception(Language_1.GetString("申请写失败:", "Apply write error:") + tmpBuf[0]));
+                case 3: throw (new Exception(Language.GetString("正在写流对象。 errcode：3", "Writing. errcode：3")));
+                case 4: throw (new Exception(Language.GetString("正在读该流对象。 errcode：4", "Reading. errcode：4")));
+                case 5: throw (new Exception(Language.GetString("流对象太大,内存不够.", "SO object out of value")));
+                default: throw (new Exception(Language.GetString("申请写失败:", "Apply write error:") + tmpBuf[0]));
             }
 
         }
@@ -3033,7 +3033,7 @@ namespace XNetAPI
 
             if (_length > 20000)
             {
-                throw (new Exception(Language_1.GetString("分包过大，不得大于20k。", "Too large packet.(>20k)")));
+                throw (new Exception(Language.GetString("分包过大，不得大于20k。", "Too large packet.(>20k)")));
             }
 
 
@@ -3116,7 +3116,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3134,7 +3134,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3155,7 +3155,7 @@ namespace XNetAPI
             switch (tmpBuf[0])
             {
                 case 0: return;
-                default: throw (new Exception(Language_1.GetString("写失败:", "Apply write error:") + tmpBuf[0]));
+                default: throw (new Exception(Language.GetString("写失败:", "Apply write error:") + tmpBuf[0]));
             }
         }
 
@@ -3187,7 +3187,7 @@ namespace XNetAPI
 
             if (objLength == 0)
             {
-                throw (new Exception(Language_1.GetString("设备：请求读取的对象不存在。", "Device：Object not exist.")));
+                throw (new Exception(Language.GetString("设备：请求读取的对象不存在。", "Device：Object not exist.")));
             }
 
             //建立与流对象等长的buf
@@ -3251,7 +3251,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3269,7 +3269,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3288,9 +3288,9 @@ namespace XNetAPI
             switch (tmpBuf[0])
             {
                 case 0: break;
-                case 3: throw (new Exception(Language_1.GetString("对象不存在。 errcode：4", "No this SO obj. errcode：4")));
-                case 4: throw (new Exception(Language_1.GetString("正在写流对象。 errcode：4", "Writing. errcode：4")));
-                default: throw (new Exception(Language_1.GetString("申请读失败:", "Apply read error:") + tmpBuf[0]));
+                case 3: throw (new Exception(Language.GetString("对象不存在。 errcode：4", "No this SO obj. errcode：4")));
+                case 4: throw (new Exception(Language.GetString("正在写流对象。 errcode：4", "Writing. errcode：4")));
+                default: throw (new Exception(Language.GetString("申请读失败:", "Apply read error:") + tmpBuf[0]));
             }
 
 
@@ -3394,7 +3394,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3411,7 +3411,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(tmpBuf, 1, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                    throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                 }
                 else
                 {
@@ -3420,7 +3420,7 @@ namespace XNetAPI
                         case 0://成功
                             break;
                         default:
-                            throw (new Exception(Language_1.GetString("读失败:", "Read error:") + tmpBuf[0]));
+                            throw (new Exception(Language.GetString("读失败:", "Read error:") + tmpBuf[0]));
                     }
                 }
 
@@ -3434,7 +3434,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(_objContent, _startIndex + recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3472,7 +3472,7 @@ namespace XNetAPI
 
             if (objLength == 0)
             {
-                throw (new Exception(Language_1.GetString("设备：请求读取的对象不存在。", "Device：Object not exist.")));
+                throw (new Exception(Language.GetString("设备：请求读取的对象不存在。", "Device：Object not exist.")));
             }
 
             //建立与流对象等长的buf
@@ -3556,7 +3556,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3574,7 +3574,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(tmpBuf, recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3593,9 +3593,9 @@ namespace XNetAPI
             switch (tmpBuf[0])
             {
                 case 0: break;
-                case 3: throw (new Exception(Language_1.GetString("对象不存在。 errcode：4", "No this SO obj. errcode：4")));
-                case 4: throw (new Exception(Language_1.GetString("正在写流对象。 errcode：4", "Writing. errcode：4")));
-                default: throw (new Exception(Language_1.GetString("申请读失败:", "Apply read error:") + tmpBuf[0]));
+                case 3: throw (new Exception(Language.GetString("对象不存在。 errcode：4", "No this SO obj. errcode：4")));
+                case 4: throw (new Exception(Language.GetString("正在写流对象。 errcode：4", "Writing. errcode：4")));
+                default: throw (new Exception(Language.GetString("申请读失败:", "Apply read error:") + tmpBuf[0]));
             }
 
             byte[] otherBuf = new byte[tmpBuf.Length - 1];
@@ -3716,7 +3716,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(Response, recv_length, 2 - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {
@@ -3731,7 +3731,7 @@ namespace XNetAPI
                 tmp_recv = tcpClient.Client.Receive(tmpBuf, 1, SocketFlags.None);
                 if (tmp_recv == 0)
                 {
-                    throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                    throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                 }
                 else
                 {
@@ -3740,7 +3740,7 @@ namespace XNetAPI
                         case 0://成功
                             break;
                         default:
-                            throw (new Exception(Language_1.GetString("读失败:", "Read error:") + tmpBuf[0]));
+                            throw (new Exception(Language.GetString("读失败:", "Read error:") + tmpBuf[0]));
                     }
                 }
 
@@ -3752,7 +3752,7 @@ namespace XNetAPI
                     tmp_recv = tcpClient.Client.Receive(_objContent, _startIndex + recv_length, len - recv_length, SocketFlags.None);
                     if (tmp_recv == 0)
                     {
-                        throw (new Exception(Language_1.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
+                        throw (new Exception(Language.GetString("读失败,tcpClient recv到0个字节", "Read error,tcpClient recv 0 bytes.")));
                     }
                     else
                     {

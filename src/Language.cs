@@ -6,7 +6,7 @@ namespace XNetAPI
     /// Chooses the text of a message by the current UI language: Chinese for a zh culture,
     /// English for any other.
     /// </summary>
-    public static class Language_1
+    public static class Language
     {
         public static string GetString(string zh, string en)
         {
