@@ -2709,13 +2709,13 @@ namespace XNetAPI
             //包的最大长度
             uint length = 0;
             uint packetsLenth = (uint)_objContent.Length;
-            while (packetsLenth > 20000)
+            while (packetsLenth > PacketMaxLength)
             {
-                length = 20000;
-                packetsLenth -= 20000;
+                length = PacketMaxLength;
+                packetsLenth -= PacketMaxLength;
                 SOWriteOnePacket(_soClass, _soNo, startIndex, length, _objContent, (int)startIndex);
 
-                startIndex += 20000;
+                startIndex += PacketMaxLength;
 
             }
 
@@ -2731,7 +2731,7 @@ namespace XNetAPI
         private void SOWriteOnePacket(byte _soClass, uint _soNo, uint _offset, uint _length, byte[] _objContent, int _startIndex)
         {
 
-            if (_length > 20000)
+            if (_length > PacketMaxLength)
             {
                 throw (new Exception(Language.GetString("分包过大，不得大于20k。", "Too large packet.(>20k)")));
             }
@@ -3009,13 +3009,13 @@ namespace XNetAPI
             //包的最大长度
             uint length = 0;
             uint packetsLenth = (uint)_objContent.Length;
-            while (packetsLenth > 20000)
+            while (packetsLenth > PacketMaxLength)
             {
-                length = 20000;
-                packetsLenth -= 20000;
+                length = PacketMaxLength;
+                packetsLenth -= PacketMaxLength;
                 SOWriteOnePacket_Remote(_id, _soClass, _soNo, startIndex, length, _objContent, (int)startIndex);
 
-                startIndex += 20000;
+                startIndex += PacketMaxLength;
 
             }
 
@@ -3031,7 +3031,7 @@ namespace XNetAPI
         private void SOWriteOnePacket_Remote(string _id, byte _soClass, uint _soNo, uint _offset, uint _length, byte[] _objContent, int _startIndex)
         {
 
-            if (_length > 20000)
+            if (_length > PacketMaxLength)
             {
                 throw (new Exception(Language.GetString("分包过大，不得大于20k。", "Too large packet.(>20k)")));
             }
@@ -3314,13 +3314,13 @@ namespace XNetAPI
             uint length = 0;
 
             uint packetsLenth = (uint)_objContent.Length;
-            while (packetsLenth > 20000)
+            while (packetsLenth > PacketMaxLength)
             {
-                length = 20000;
-                packetsLenth -= 20000;
+                length = PacketMaxLength;
+                packetsLenth -= PacketMaxLength;
                 SOReadOnePacket(_soClass, _soNo, startIndex, length, ref _objContent, (int)startIndex);
 
-                startIndex += 20000;
+                startIndex += PacketMaxLength;
 
             }
             SOReadOnePacket(_soClass, _soNo, startIndex, packetsLenth, ref _objContent, (int)startIndex);
@@ -3616,13 +3616,13 @@ namespace XNetAPI
             uint length = 0;
 
             uint packetsLenth = (uint)_objContent.Length;
-            while (packetsLenth > 20000)
+            while (packetsLenth > PacketMaxLength)
             {
-                length = 20000;
-                packetsLenth -= 20000;
+                length = PacketMaxLength;
+                packetsLenth -= PacketMaxLength;
                 SOReadOnePacket_Remote(_id, _soClass, _soNo, startIndex, length, ref _objContent, (int)startIndex);
 
-                startIndex += 20000;
+                startIndex += PacketMaxLength;
 
             }
             SOReadOnePacket_Remote(_id, _soClass, _soNo, startIndex, packetsLenth, ref _objContent, (int)startIndex);
