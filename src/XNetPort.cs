@@ -3166,10 +3166,10 @@ namespace XNetAPI
         private byte[] AddCRC16(byte[] _objContent)
         {
             int crc = CRC.GetCRC16(_objContent, _objContent.Length);
-            List<byte> tom=_objContent.ToList<byte>();
-            tom.Add((byte)(crc >> 8));
-            tom.Add((byte)(crc & 0xff));
-            return tom.ToArray();
+            List<byte> withCrc=_objContent.ToList<byte>();
+            withCrc.Add((byte)(crc >> 8));
+            withCrc.Add((byte)(crc & 0xff));
+            return withCrc.ToArray();
         }
 
         /// <summary>
@@ -3780,8 +3780,8 @@ namespace XNetAPI
         /// </summary>
         private void StartAliveThread()
         {
-            Thread a = new Thread(KeepAliveThread);
-            a.Start();
+            Thread aliveThread = new Thread(KeepAliveThread);
+            aliveThread.Start();
         }
         /// <summary>
         /// 线程函数
@@ -4215,23 +4215,23 @@ namespace XNetAPI
                 /// </summary>
                 public Section Clone()
                 {
-                    Section oto = new Section();
-                    oto.Keys = new List<Key>();
-                    oto.KeyMaps = new Dictionary<string, Key>();
+                    Section copy = new Section();
+                    copy.Keys = new List<Key>();
+                    copy.KeyMaps = new Dictionary<string, Key>();
 
-                    oto.Name = this.Name;
+                    copy.Name = this.Name;
 
                     foreach (Key k in Keys)
                     {
-                        oto.Keys.Add(k.Clone());
+                        copy.Keys.Add(k.Clone());
                     }
 
                     foreach (string k in KeyMaps.Keys)
                     {
-                        oto.KeyMaps.Add(k, KeyMaps[k].Clone());
+                        copy.KeyMaps.Add(k, KeyMaps[k].Clone());
                     }
 
-                    return oto;
+                    return copy;
                 }
                 public string Name;
                 public List<Key> Keys;
@@ -4241,12 +4241,12 @@ namespace XNetAPI
             {
                 public Key Clone()
                 {
-                    Key oto = new Key();
+                    Key copy = new Key();
 
-                    oto.Name = this.Name;
-                    oto.Content = this.Content;
+                    copy.Name = this.Name;
+                    copy.Content = this.Content;
 
-                    return oto;
+                    return copy;
                 }
                 public string Name;
                 public string Content;
