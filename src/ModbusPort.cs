@@ -126,7 +126,7 @@ namespace XNetAPI
             }
             else
             {
-                return (int)(recv_buf[5] + (recv_buf[6] << 8));
+                return recv_buf[5] + (recv_buf[6] << 8);
             }
         }
         /// <summary>

@@ -3868,10 +3868,9 @@ namespace XNetAPI
         private UInt16 Byte2Word(byte high, byte low)
         {
             int temp = low & 0xFF;
-            temp |= (((int)high) << 8) & 0xff00;
+            temp |= (high << 8) & 0xff00;
 
-            ushort tempint = (ushort)(65535 & temp);
-            return tempint;
+            return (ushort)(65535 & temp);
         }
 
 
