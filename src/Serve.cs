@@ -45,10 +45,10 @@ namespace XNetAPI
                 string iniSection_name = "serverName";    //serverName实际指“serverName=名字”
                 string server_absolute_path;
 
-                string temp = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                string commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                 // The config lives under the all-users application data folder, so every account
                 // reads the same server location.
-                string iniFilePath = temp + @"\XINJE\XNET\config.ini";    //读取ini文件，得到启动程序的绝对路径，路径中不含名称
+                string iniFilePath = commonAppData + @"\XINJE\XNET\config.ini";    //读取ini文件，得到启动程序的绝对路径，路径中不含名称
                 // When the key is missing, num is 0 and the path becomes empty, so the server is
                 // started as "\" plus the name.
                 num = GetPrivateProfileString(iniSection, iniSection_path, null, tmpByte, tmpByte.GetUpperBound(0), iniFilePath);
